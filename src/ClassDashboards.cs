@@ -207,7 +207,7 @@ namespace ClassLibraryMSDasboard
                     double daysNumber = daysSpan.TotalDays;
 
                     // calculate average number of tasks technicians completed per day
-                    averageCalls = (numberTasks / numberTechs) / (float)daysNumber;                   
+                    averageCalls = ((float)numberTasks / numberTechs) / (float)daysNumber;                   
                 }
                 catch (Exception ex)
                 {

@@ -1,5 +1,4 @@
 using System;
-using ClassLibraryMSDasboard;
 using Xunit;
 
 namespace ClassLibraryMSDasboard.Tests
