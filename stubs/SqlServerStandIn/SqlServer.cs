@@ -19,6 +19,9 @@ namespace SqlServerStandIn
         // TDS types of the result columns
         const byte INTN = 0x26, FLTN = 0x6D, DATETIMN = 0x6F, NVARCHAR = 0xE7;
 
+        // server name in the login and error replies
+        const string ServerName = "SqlServerStandIn";
+
         // collation SQL_Latin1_General_CP1_CI_AS
         static readonly byte[] myCollation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
@@ -166,14 +169,13 @@ namespace SqlServerStandIn
         {
             MemoryStream myReply = new MemoryStream();
             BinaryWriter myWriter = new BinaryWriter(myReply);
-            string myName = "SqlServerStandIn";
 
             // LOGINACK: T-SQL interface, TDS 7.4, server name and version
             myWriter.Write((byte)0xAD);
-            myWriter.Write((ushort)(10 + 2 * myName.Length));
+            myWriter.Write((ushort)(10 + 2 * ServerName.Length));
             myWriter.Write((byte)1);
             myWriter.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
-            WriteBVarChar(myWriter, myName);
+            WriteBVarChar(myWriter, ServerName);
             myWriter.Write(new byte[] { 16, 0, 0, 0 });
 
             // ENVCHANGE: the collation
@@ -252,15 +254,14 @@ namespace SqlServerStandIn
                 catch (SqliteException ex)
                 {
                     // ERROR of class 16: the client throws SqlException
-                    string myServer = "SqlServerStandIn";
                     myWriter.Write((byte)0xAA);
-                    myWriter.Write((ushort)(14 + 2 * (ex.Message.Length + myServer.Length)));
+                    myWriter.Write((ushort)(14 + 2 * (ex.Message.Length + ServerName.Length)));
                     myWriter.Write(50000);
                     myWriter.Write((byte)1);
                     myWriter.Write((byte)16);
                     myWriter.Write((ushort)ex.Message.Length);
                     myWriter.Write(Encoding.Unicode.GetBytes(ex.Message));
-                    WriteBVarChar(myWriter, myServer);
+                    WriteBVarChar(myWriter, ServerName);
                     WriteBVarChar(myWriter, "");
                     myWriter.Write(1);
                     status = 0x02;
