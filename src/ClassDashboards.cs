@@ -206,8 +206,11 @@ namespace ClassLibraryMSDasboard
                     TimeSpan daysSpan = endDate - startDate;
                     double daysNumber = daysSpan.TotalDays;
 
-                    // calculate average number of tasks technicians completed per day
-                    averageCalls = ((float)numberTasks / numberTechs) / (float)daysNumber;                   
+                    // calculate average number of tasks technicians completed per day, none when no technician or day is in range
+                    if (numberTechs != 0 && daysNumber != 0)
+                    {
+                        averageCalls = ((float)numberTasks / numberTechs) / (float)daysNumber;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -300,9 +303,12 @@ namespace ClassLibraryMSDasboard
                     TimeSpan daysSpan = endDate - startDate;
                     double daysNumber = daysSpan.TotalDays;
 
-                    // calculate average number of tasks technicians completed per day
+                    // calculate average number of tasks technicians completed per day, none when no technician or day is in range
 
-                    averageCalls = (numberTasks /numberTechs) / Convert.ToSingle(daysNumber);
+                    if (numberTechs != 0 && daysNumber != 0)
+                    {
+                        averageCalls = (numberTasks /numberTechs) / Convert.ToSingle(daysNumber);
+                    }
                    
                 }
                 catch (Exception ex)
@@ -367,8 +373,11 @@ namespace ClassLibraryMSDasboard
 
                     float numberTasksRescheduled = Convert.ToSingle(numberTasksRescheduledCommand.ExecuteScalar());
 
-                    // calculate percentage of task completed on time and will not be redone 
-                    taskFirstCompleted = Convert.ToSingle((numberTasks - numberTasksRescheduled) / numberTasks * 100);
+                    // calculate percentage of task completed on time and will not be redone, none when no task was completed
+                    if (numberTasks != 0)
+                    {
+                        taskFirstCompleted = Convert.ToSingle((numberTasks - numberTasksRescheduled) / numberTasks * 100);
+                    }
                 }
                 catch (Exception)
                 {                    
@@ -430,8 +439,12 @@ namespace ClassLibraryMSDasboard
                     numberTasksRescheduledCommand.Parameters["@startdate"].Value = startDate;
                     numberTasksRescheduledCommand.Parameters["@enddate"].Value = endDate;
 
-                    taskRescheduled = Convert.ToSingle(
-                        (Convert.ToSingle(numberTasksRescheduledCommand.ExecuteScalar())) / numberTasks * 100);
+                    // percentage of task completed that were rescheduled, none when no task was completed
+                    if (numberTasks != 0)
+                    {
+                        taskRescheduled = Convert.ToSingle(
+                            (Convert.ToSingle(numberTasksRescheduledCommand.ExecuteScalar())) / numberTasks * 100);
+                    }
 
                    
                     

@@ -63,6 +63,10 @@ namespace ClassLibraryMSDasboard.Tests
         public void AverageCallsTechnicianDayCountsTasksPerTechnicianPerDay()
         {
             Assert.Equal(5f / 2 / 10, ClassDashboards.AverageCallsTechnicianDay(startDate, endDate), 4);
+
+            // no task closed in the range, and a range of no days
+            Assert.Equal(0f, ClassDashboards.AverageCallsTechnicianDay(new DateTime(2025, 1, 1), new DateTime(2025, 2, 1)));
+            Assert.Equal(0f, ClassDashboards.AverageCallsTechnicianDay(new DateTime(2026, 3, 2), new DateTime(2026, 3, 2)));
         }
 
         [Fact]
@@ -70,6 +74,10 @@ namespace ClassLibraryMSDasboard.Tests
         {
             Assert.Equal(3f / 2 / 10, ClassDashboards.AverageCallsTechnicianRangeDay(startDate, endDate, "T2;T3"), 4);
             Assert.Equal(5f / 2 / 10, ClassDashboards.AverageCallsTechnicianRangeDay(startDate, endDate, ""), 4);
+
+            // no task closed in the range, and a range of no days
+            Assert.Equal(0f, ClassDashboards.AverageCallsTechnicianRangeDay(new DateTime(2025, 1, 1), new DateTime(2025, 2, 1), ""));
+            Assert.Equal(0f, ClassDashboards.AverageCallsTechnicianRangeDay(new DateTime(2026, 3, 2), new DateTime(2026, 3, 2), "T1"));
         }
 
         [Fact]
@@ -77,6 +85,10 @@ namespace ClassLibraryMSDasboard.Tests
         {
             Assert.Equal(80f, ClassDashboards.FirstCallResolution(startDate, endDate), 4);
             Assert.Equal(20f, ClassDashboards.RescheduledCalls(startDate, endDate), 4);
+
+            // no task closed in the range
+            Assert.Equal(0f, ClassDashboards.FirstCallResolution(new DateTime(2025, 1, 1), new DateTime(2025, 2, 1)));
+            Assert.Equal(0f, ClassDashboards.RescheduledCalls(new DateTime(2025, 1, 1), new DateTime(2025, 2, 1)));
         }
 
         [Fact]
