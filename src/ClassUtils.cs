@@ -6,10 +6,10 @@ namespace ClassLibraryMSDasboard
     {
         public static DateTime CombineDateTimeDouble(DateTime date, double time)
         {
-            int temp = Convert.ToInt32(time * 1440);
-            TimeSpan represent = new TimeSpan(0, temp, 0);
+            int minutes = Convert.ToInt32(time * TimeSpan.MinutesPerDay);
+            TimeSpan timeOfDay = new TimeSpan(0, minutes, 0);
 
-            return date.Add(represent);
+            return date.Add(timeOfDay);
         }
     }
 }
