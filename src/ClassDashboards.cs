@@ -376,7 +376,7 @@ namespace ClassLibraryMSDasboard
                     // calculate percentage of task completed on time and will not be redone, none when no task was completed
                     if (numberTasks != 0)
                     {
-                        taskFirstCompleted = Convert.ToSingle((numberTasks - numberTasksRescheduled) / numberTasks * 100);
+                        taskFirstCompleted = (numberTasks - numberTasksRescheduled) / numberTasks * 100;
                     }
                 }
                 catch (Exception)
@@ -442,8 +442,7 @@ namespace ClassLibraryMSDasboard
                     // percentage of task completed that were rescheduled, none when no task was completed
                     if (numberTasks != 0)
                     {
-                        taskRescheduled = Convert.ToSingle(
-                            (Convert.ToSingle(numberTasksRescheduledCommand.ExecuteScalar())) / numberTasks * 100);
+                        taskRescheduled = Convert.ToSingle(numberTasksRescheduledCommand.ExecuteScalar()) / numberTasks * 100;
                     }
 
                    
